@@ -7,7 +7,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 raiz=$PWD
-pacotes=(mono-complete firebird3.0-server firebird3.0-utils cups printer-driver-cups-pdf poppler-utils xvfb curl)
+pacotes=(mono-complete firebird3.0-server firebird3.0-utils cups printer-driver-cups-pdf poppler-utils xvfb x11-utils curl)
 if ! dpkg -s "${pacotes[@]}" >/dev/null 2>&1; then
   apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y "${pacotes[@]}"
 fi
@@ -40,11 +40,13 @@ fi
 dotnet build ServerTelmeTro.slnx -nologo -v q
 bash stubs/atualizacao/site.sh
 
-saida=002_ServerTelmeTro/bin/Debug/net48
+# MONO_IOMAP: os caminhos com "\" do código. MONO_PATH e LD_LIBRARY_PATH: um exe que o programa
+# inicia por um desses caminhos acha as DLLs e a libwininet.so da pasta dele.
 export MONO_IOMAP=all
+saida=$raiz/002_ServerTelmeTro/bin/Debug/net48
 case "${1:-testes}" in
   testes)   exec dotnet test ServerTelmeTro.slnx --no-build ;;
-  servidor) cd "$saida" && exec mono ServerTelmeTro.exe ;;
+  servidor) cd "$saida" && MONO_PATH=$saida LD_LIBRARY_PATH=$saida exec mono ServerTelmeTro.exe ;;
   restart)  cp -n 001_RestartServerFood/bin/Debug/net48/RestartServerFood.exe "$saida/"
-            cd "$saida" && exec mono RestartServerFood.exe ;;
+            cd "$saida" && MONO_PATH=$saida LD_LIBRARY_PATH=$saida exec mono RestartServerFood.exe ;;
 esac

@@ -1,5 +1,5 @@
 // Stand-in for CylaliaAtualiza.exe, the database updater of the shop's system (another program).
-// It only records that it ran, with its arguments, in CylaliaAtualiza.log beside itself, and exits.
+// It only records that it ran, with its arguments, in CylaliaAtualiza.log in the folder it runs in, and exits.
 using System;
 using System.IO;
 
@@ -9,8 +9,7 @@ namespace CylaliaAtualiza
     {
         static void Main(string[] args)
         {
-            File.AppendAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CylaliaAtualiza.log"),
-                               string.Join(" ", args) + Environment.NewLine);
+            File.AppendAllText("CylaliaAtualiza.log", string.Join(" ", args) + Environment.NewLine);
         }
     }
 }

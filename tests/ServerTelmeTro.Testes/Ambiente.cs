@@ -85,6 +85,8 @@ namespace ServerTelmeTro.Testes
                 WorkingDirectory = pPasta ?? Raiz,
             };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            // Como no README: o que o programa inicia por um caminho com "\\" acha as DLLs da pasta.
+            info.EnvironmentVariables["MONO_PATH"] = info.EnvironmentVariables["LD_LIBRARY_PATH"] = info.WorkingDirectory;
             return Process.Start(info);
         }
 
