@@ -22,7 +22,7 @@ if [ ! -f "$www/BANCO.GDB" ]; then
 fi
 printf 'ServerTelmeTro%s.exe' "$versao" > "$www/updateservertelmetro.txt"
 grep -q 'atualizacao\.example' /etc/hosts || echo '127.0.0.1 atualizacao.example' >> /etc/hosts
-if ! curl -sf -o /dev/null http://atualizacao.example/servergarcom/updateservertelmetro.txt; then
-  setsid nohup python3 -m http.server 80 --bind 127.0.0.1 --directory stubs/atualizacao/www >/tmp/site-atualizacao.log 2>&1 &
-  for _ in $(seq 50); do curl -sf -o /dev/null http://atualizacao.example/servergarcom/updateservertelmetro.txt && break; sleep 0.2; done
-fi
+# Sempre desta pasta: um site de outra cópia do projeto que ainda rode é trocado por este.
+pkill -f 'http.server 80 --bind 127.0.0.1' || true
+setsid nohup python3 -m http.server 80 --bind 127.0.0.1 --directory "$PWD/stubs/atualizacao/www" >/tmp/site-atualizacao.log 2>&1 &
+for _ in $(seq 50); do curl -sf -o /dev/null http://atualizacao.example/servergarcom/updateservertelmetro.txt && break; sleep 0.2; done

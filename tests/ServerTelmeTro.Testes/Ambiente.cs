@@ -55,11 +55,17 @@ namespace ServerTelmeTro.Testes
             return banco;
         }
 
+        static FbConnection Conecta(string pBanco)
+        {
+            var con = new FbConnection($"User ID=sysdba;Password=masterkey;Database=localhost:{pBanco};Charset=NONE");
+            con.Open();
+            return con;
+        }
+
         public static void Executa(string pBanco, params string[] pSql)
         {
-            using (var con = new FbConnection($"User ID=sysdba;Password=masterkey;Database=localhost:{pBanco};Charset=NONE"))
+            using (var con = Conecta(pBanco))
             {
-                con.Open();
                 foreach (var sql in pSql)
                     using (var cmd = new FbCommand(sql, con)) cmd.ExecuteNonQuery();
             }
@@ -67,11 +73,8 @@ namespace ServerTelmeTro.Testes
 
         public static object Consulta(string pBanco, string pSql)
         {
-            using (var con = new FbConnection($"User ID=sysdba;Password=masterkey;Database=localhost:{pBanco};Charset=NONE"))
-            {
-                con.Open();
-                using (var cmd = new FbCommand(pSql, con)) return cmd.ExecuteScalar();
-            }
+            using (var con = Conecta(pBanco))
+            using (var cmd = new FbCommand(pSql, con)) return cmd.ExecuteScalar();
         }
 
         public static Process Processo(string pExe, string pArgs, string pPasta)
