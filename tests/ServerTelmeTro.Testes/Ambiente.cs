@@ -93,6 +93,15 @@ namespace ServerTelmeTro.Testes
             return Process.Start(info);
         }
 
+        /// <summary>Roda um comando até o fim e retorna o que ele escreveu.</summary>
+        public static string SaidaDe(string pExe, string pArgs)
+        {
+            var p = Processo(pExe, pArgs, null);
+            string saida = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            return saida;
+        }
+
         /// <summary>Inicia um exe .NET sob o Mono, na própria pasta, como o README.</summary>
         public static Process IniciaMono(string pPasta, string pExe) => Processo("mono", pExe, pPasta);
 

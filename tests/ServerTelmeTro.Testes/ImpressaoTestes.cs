@@ -57,12 +57,6 @@ namespace ServerTelmeTro.Testes
             return textos;
         }
 
-        static string Texto(string pPdf)
-        {
-            var p = Ambiente.Processo("pdftotext", $"\"{pPdf}\" -", null);
-            string texto = p.StandardOutput.ReadToEnd();
-            p.WaitForExit();
-            return texto;
-        }
+        static string Texto(string pPdf) => Ambiente.SaidaDe("pdftotext", $"\"{pPdf}\" -");
     }
 }

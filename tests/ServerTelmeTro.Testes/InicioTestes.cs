@@ -28,9 +28,7 @@ namespace ServerTelmeTro.Testes
 
         static bool JanelasDeUmCliente(params string[] pNomes)
         {
-            var xwininfo = Ambiente.Processo("xwininfo", "-root -tree", null);
-            var janelas = xwininfo.StandardOutput.ReadToEnd().Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("0x"));
-            xwininfo.WaitForExit();
+            var janelas = Ambiente.SaidaDe("xwininfo", "-root -tree").Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("0x"));
             return janelas.GroupBy(l => Convert.ToInt64(l.Split(' ')[0], 16) & 0xFFE00000)
                           .Any(cliente => pNomes.All(n => cliente.Any(l => l.Contains("\"" + n + "\""))));
         }
