@@ -1,13 +1,14 @@
 #!/usr/bin/env bash
 # Installs what ServerTelmeTro needs on Debian, builds everything, starts the services (Firebird,
-# CUPS with the PDF printer "Cozinha", Xvfb when there is no display, the update-site stand-in),
+# CUPS with the PDF printer "Cozinha", Xvfb and icewm when there is no display, the update-site
+# stand-in),
 # then:  testes   -> runs the tests
 #        servidor -> starts ServerTelmeTro.exe under Mono from its folder
 #        restart  -> starts RestartServerFood.exe there, as ServerTelmeTro does after an update
 set -euo pipefail
 cd "$(dirname "$0")"
 raiz=$PWD
-pacotes=(mono-complete firebird3.0-server firebird3.0-utils cups printer-driver-cups-pdf poppler-utils xvfb x11-utils curl)
+pacotes=(mono-complete firebird3.0-server firebird3.0-utils cups printer-driver-cups-pdf poppler-utils xvfb x11-utils icewm xdotool curl)
 if ! dpkg -s "${pacotes[@]}" >/dev/null 2>&1; then
   apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y "${pacotes[@]}"
 fi
@@ -35,6 +36,8 @@ lpstat -p Cozinha >/dev/null 2>&1 || lpadmin -p Cozinha -E -v cups-pdf:/ -m lsb/
 if [ -z "${DISPLAY:-}" ]; then
   pgrep -x Xvfb >/dev/null || { setsid nohup Xvfb :99 -screen 0 1024x768x24 >/tmp/xvfb.log 2>&1 & sleep 1; }
   export DISPLAY=:99
+  # icewm: gerenciador de janelas com bandeja, no lugar da barra de tarefas do Windows.
+  pgrep -x icewm >/dev/null || { setsid nohup icewm >/tmp/icewm.log 2>&1 & sleep 1; }
 fi
 
 dotnet build ServerTelmeTro.slnx -nologo -v q

@@ -546,7 +546,6 @@ namespace ServerTelmeTro
         private void ShowNotificacao()
         {
             this.Opacity = 100;
-            this.ShowInTaskbar = true;
             this.Show();
             this.WindowState = FormWindowState.Normal;
         }

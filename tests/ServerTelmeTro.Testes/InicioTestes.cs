@@ -34,6 +34,52 @@ namespace ServerTelmeTro.Testes
         }
 
         [Fact]
+        public void MinimizarEscondeNaBandejaEDeLaAJanelaVoltaEFecha()
+        {
+            string pasta = Ambiente.NovaPastaSistema();
+            Ambiente.GravaIni(pasta, "/tmp/nao-existe.GDB", "N");
+            var processo = Ambiente.IniciaMono(pasta, "ServerTelmeTro.exe");
+            try
+            {
+                // Começa escondida, com o ícone na bandeja do icewm.
+                Assert.True(Ambiente.Espera(() => Janela("YXTrayEmbedder") != null && Janela("Principal") != null, 90));
+                Assert.Null(Janela("Principal", "--onlyvisible"));
+                string icone = Janela("YXTrayEmbedder");
+                Xdotool($"mousemove --window {icone} 12 12 click --repeat 2 --delay 100 1");
+                Assert.True(Ambiente.Espera(() => Janela("Principal", "--onlyvisible") != null, 10), "O duplo clique no ícone não mostrou a janela.");
+
+                Xdotool($"mousemove --window {Janela("Minimizar", "--onlyvisible")} 10 10 click 1");
+                Assert.True(Ambiente.Espera(() => Janela("Principal", "--onlyvisible") == null, 10), "Minimizar não escondeu a janela.");
+
+                ItemDoMenu(icone, 0); // Abrir
+                Assert.True(Ambiente.Espera(() => Janela("Principal", "--onlyvisible") != null, 10), "Abrir não mostrou a janela.");
+                ItemDoMenu(icone, 1); // Fechar
+                Assert.True(processo.WaitForExit(10000), "Fechar não encerrou o programa.");
+            }
+            finally
+            {
+                if (!processo.HasExited) processo.Kill();
+                processo.WaitForExit();
+            }
+        }
+
+        static string Janela(string pNome, string pOpcao = "") =>
+            Ambiente.SaidaDe("xdotool", $"search {pOpcao} --name ^{pNome}$").Split('\n').FirstOrDefault(l => l != "");
+
+        static void Xdotool(string pArgs) => Ambiente.SaidaDe("xdotool", pArgs);
+
+        /// <summary>Abre o menu do ícone (ele abre no ponteiro, sem nome, do mesmo cliente X da janela) e clica no item.</summary>
+        static void ItemDoMenu(string pIcone, int pItem)
+        {
+            long cliente = Convert.ToInt64(Janela("Principal")) & 0xFFE00000;
+            Xdotool($"mousemove --window {pIcone} 12 12 click 3");
+            string menu = null;
+            Assert.True(Ambiente.Espera(() => (menu = Ambiente.SaidaDe("xdotool", "search --onlyvisible --maxdepth 1 --name ^$").Split('\n')
+                .FirstOrDefault(l => l != "" && (Convert.ToInt64(l) & 0xFFE00000) == cliente)) != null, 10), "O menu do ícone não abriu.");
+            Xdotool($"mousemove --window {menu} 20 {12 + 22 * pItem} click 1");
+        }
+
+        [Fact]
         public void OQueOFrmConfigSalvaEhOQueGetConEOLoadLeem()
         {
             string pasta = Ambiente.NovaPastaSistema();
