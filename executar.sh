@@ -1,8 +1,8 @@
 #!/usr/bin/env bash
 # Installs what ServerTelmeTro needs on Debian, builds everything, starts the services (Firebird,
 # CUPS with the PDF printer "Cozinha", Xvfb and icewm when there is no display, the update-site
-# stand-in),
-# then:  testes   -> runs the tests
+# stand-in), then:
+#        testes   -> runs the tests
 #        servidor -> starts ServerTelmeTro.exe under Mono from its folder
 #        restart  -> starts RestartServerFood.exe there, as ServerTelmeTro does after an update
 set -euo pipefail

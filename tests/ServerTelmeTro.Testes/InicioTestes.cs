@@ -29,9 +29,12 @@ namespace ServerTelmeTro.Testes
         static bool JanelasDeUmCliente(params string[] pNomes)
         {
             var janelas = Ambiente.SaidaDe("xwininfo", "-root -tree").Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("0x"));
-            return janelas.GroupBy(l => Convert.ToInt64(l.Split(' ')[0], 16) & 0xFFE00000)
+            return janelas.GroupBy(l => Cliente(Convert.ToInt64(l.Split(' ')[0], 16)))
                           .Any(cliente => pNomes.All(n => cliente.Any(l => l.Contains("\"" + n + "\""))));
         }
+
+        /// <summary>O cliente X dono da janela: as janelas de um programa têm a mesma base de id.</summary>
+        static long Cliente(long pJanela) => pJanela & 0xFFE00000;
 
         [Fact]
         public void MinimizarEscondeNaBandejaEDeLaAJanelaVoltaEFecha()
@@ -43,16 +46,16 @@ namespace ServerTelmeTro.Testes
             {
                 // Começa escondida, com o ícone na bandeja do icewm.
                 Assert.True(Ambiente.Espera(() => Janela("YXTrayEmbedder") != null && Janela("Principal") != null, 90));
-                Assert.Null(Janela("Principal", "--onlyvisible"));
+                Assert.False(PrincipalVisivel());
                 string icone = Janela("YXTrayEmbedder");
                 Xdotool($"mousemove --window {icone} 12 12 click --repeat 2 --delay 100 1");
-                Assert.True(Ambiente.Espera(() => Janela("Principal", "--onlyvisible") != null, 10), "O duplo clique no ícone não mostrou a janela.");
+                Assert.True(Ambiente.Espera(PrincipalVisivel, 10), "O duplo clique no ícone não mostrou a janela.");
 
                 Xdotool($"mousemove --window {Janela("Minimizar", "--onlyvisible")} 10 10 click 1");
-                Assert.True(Ambiente.Espera(() => Janela("Principal", "--onlyvisible") == null, 10), "Minimizar não escondeu a janela.");
+                Assert.True(Ambiente.Espera(() => !PrincipalVisivel(), 10), "Minimizar não escondeu a janela.");
 
                 ItemDoMenu(icone, 0); // Abrir
-                Assert.True(Ambiente.Espera(() => Janela("Principal", "--onlyvisible") != null, 10), "Abrir não mostrou a janela.");
+                Assert.True(Ambiente.Espera(PrincipalVisivel, 10), "Abrir não mostrou a janela.");
                 ItemDoMenu(icone, 1); // Fechar
                 Assert.True(processo.WaitForExit(10000), "Fechar não encerrou o programa.");
             }
@@ -63,19 +66,24 @@ namespace ServerTelmeTro.Testes
             }
         }
 
-        static string Janela(string pNome, string pOpcao = "") =>
-            Ambiente.SaidaDe("xdotool", $"search {pOpcao} --name ^{pNome}$").Split('\n').FirstOrDefault(l => l != "");
+        /// <summary>Os ids das janelas que o "xdotool search" acha.</summary>
+        static string[] Janelas(string pBusca) =>
+            Xdotool("search " + pBusca).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
-        static void Xdotool(string pArgs) => Ambiente.SaidaDe("xdotool", pArgs);
+        static string Janela(string pNome, string pOpcao = "") => Janelas($"{pOpcao} --name ^{pNome}$").FirstOrDefault();
+
+        static bool PrincipalVisivel() => Janela("Principal", "--onlyvisible") != null;
+
+        static string Xdotool(string pArgs) => Ambiente.SaidaDe("xdotool", pArgs);
 
         /// <summary>Abre o menu do ícone (ele abre no ponteiro, sem nome, do mesmo cliente X da janela) e clica no item.</summary>
         static void ItemDoMenu(string pIcone, int pItem)
         {
-            long cliente = Convert.ToInt64(Janela("Principal")) & 0xFFE00000;
+            long cliente = Cliente(Convert.ToInt64(Janela("Principal")));
             Xdotool($"mousemove --window {pIcone} 12 12 click 3");
             string menu = null;
-            Assert.True(Ambiente.Espera(() => (menu = Ambiente.SaidaDe("xdotool", "search --onlyvisible --maxdepth 1 --name ^$").Split('\n')
-                .FirstOrDefault(l => l != "" && (Convert.ToInt64(l) & 0xFFE00000) == cliente)) != null, 10), "O menu do ícone não abriu.");
+            Assert.True(Ambiente.Espera(() => (menu = Janelas("--onlyvisible --maxdepth 1 --name ^$")
+                .FirstOrDefault(j => Cliente(Convert.ToInt64(j)) == cliente)) != null, 10), "O menu do ícone não abriu.");
             Xdotool($"mousemove --window {menu} 20 {12 + 22 * pItem} click 1");
         }
 
