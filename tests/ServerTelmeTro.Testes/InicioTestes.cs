@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using ServerTelmeTro.FireBird;
 using Xunit;
@@ -46,16 +47,16 @@ namespace ServerTelmeTro.Testes
             {
                 // Começa escondida, com o ícone na bandeja do icewm.
                 Assert.True(Ambiente.Espera(() => Janela("YXTrayEmbedder") != null && Janela("Principal") != null, 90));
-                Assert.False(PrincipalVisivel());
+                EsperaEAssenta(false, "A janela não começou escondida.");
                 string icone = Janela("YXTrayEmbedder");
                 Xdotool($"mousemove --window {icone} 12 12 click --repeat 2 --delay 100 1");
-                Assert.True(Ambiente.Espera(PrincipalVisivel, 10), "O duplo clique no ícone não mostrou a janela.");
+                EsperaEAssenta(true, "O duplo clique no ícone não mostrou a janela.");
 
                 Xdotool($"mousemove --window {Janela("Minimizar", "--onlyvisible")} 10 10 click 1");
-                Assert.True(Ambiente.Espera(() => !PrincipalVisivel(), 10), "Minimizar não escondeu a janela.");
+                EsperaEAssenta(false, "Minimizar não escondeu a janela.");
 
                 ItemDoMenu(icone, 0); // Abrir
-                Assert.True(Ambiente.Espera(PrincipalVisivel, 10), "Abrir não mostrou a janela.");
+                EsperaEAssenta(true, "Abrir não mostrou a janela.");
                 ItemDoMenu(icone, 1); // Fechar
                 Assert.True(processo.WaitForExit(10000), "Fechar não encerrou o programa.");
             }
@@ -74,9 +75,16 @@ namespace ServerTelmeTro.Testes
 
         static bool PrincipalVisivel() => Janela("Principal", "--onlyvisible") != null;
 
+        /// <summary>Espera a janela ficar visível ou escondida e dá um segundo para ela assentar antes do próximo clique.</summary>
+        static void EsperaEAssenta(bool pVisivel, string pErro)
+        {
+            Assert.True(Ambiente.Espera(() => PrincipalVisivel() == pVisivel, 10), pErro);
+            Thread.Sleep(1000);
+        }
+
         static string Xdotool(string pArgs) => Ambiente.SaidaDe("xdotool", pArgs);
 
-        /// <summary>Abre o menu do ícone (ele abre no ponteiro, sem nome, do mesmo cliente X da janela) e clica no item.</summary>
+        /// <summary>Abre o menu do ícone (ele abre no ponteiro, sem nome, do mesmo cliente X da janela) e, assentado, clica no item.</summary>
         static void ItemDoMenu(string pIcone, int pItem)
         {
             long cliente = Cliente(Convert.ToInt64(Janela("Principal")));
@@ -84,6 +92,7 @@ namespace ServerTelmeTro.Testes
             string menu = null;
             Assert.True(Ambiente.Espera(() => (menu = Janelas("--onlyvisible --maxdepth 1 --name ^$")
                 .FirstOrDefault(j => Cliente(Convert.ToInt64(j)) == cliente)) != null, 10), "O menu do ícone não abriu.");
+            Thread.Sleep(1000); // o menu também assenta antes do clique
             Xdotool($"mousemove --window {menu} 20 {12 + 22 * pItem} click 1");
         }
 
