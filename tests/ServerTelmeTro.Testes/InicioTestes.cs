@@ -47,16 +47,16 @@ namespace ServerTelmeTro.Testes
             {
                 // Começa escondida, com o ícone na bandeja do icewm.
                 Assert.True(Ambiente.Espera(() => Janela("YXTrayEmbedder") != null && Janela("Principal") != null, 90));
-                EsperaEAssenta(false, "A janela não começou escondida.");
+                EsperaEAssenta(() => !PrincipalVisivel(), "A janela não começou escondida.");
                 string icone = Janela("YXTrayEmbedder");
                 Xdotool($"mousemove --window {icone} 12 12 click --repeat 2 --delay 100 1");
-                EsperaEAssenta(true, "O duplo clique no ícone não mostrou a janela.");
+                EsperaEAssenta(PrincipalVisivel, "O duplo clique no ícone não mostrou a janela.");
 
                 Xdotool($"mousemove --window {Janela("Minimizar", "--onlyvisible")} 10 10 click 1");
-                EsperaEAssenta(false, "Minimizar não escondeu a janela.");
+                EsperaEAssenta(() => !PrincipalVisivel(), "Minimizar não escondeu a janela.");
 
                 ItemDoMenu(icone, 0); // Abrir
-                EsperaEAssenta(true, "Abrir não mostrou a janela.");
+                EsperaEAssenta(PrincipalVisivel, "Abrir não mostrou a janela.");
                 ItemDoMenu(icone, 1); // Fechar
                 Assert.True(processo.WaitForExit(10000), "Fechar não encerrou o programa.");
             }
@@ -75,10 +75,10 @@ namespace ServerTelmeTro.Testes
 
         static bool PrincipalVisivel() => Janela("Principal", "--onlyvisible") != null;
 
-        /// <summary>Espera a janela ficar visível ou escondida e dá um segundo para ela assentar antes do próximo clique.</summary>
-        static void EsperaEAssenta(bool pVisivel, string pErro)
+        /// <summary>Espera uma janela mostrar ou esconder e dá um segundo para ela assentar antes do próximo clique.</summary>
+        static void EsperaEAssenta(Func<bool> pCondicao, string pErro)
         {
-            Assert.True(Ambiente.Espera(() => PrincipalVisivel() == pVisivel, 10), pErro);
+            Assert.True(Ambiente.Espera(pCondicao, 10), pErro);
             Thread.Sleep(1000);
         }
 
@@ -90,9 +90,8 @@ namespace ServerTelmeTro.Testes
             long cliente = Cliente(Convert.ToInt64(Janela("Principal")));
             Xdotool($"mousemove --window {pIcone} 12 12 click 3");
             string menu = null;
-            Assert.True(Ambiente.Espera(() => (menu = Janelas("--onlyvisible --maxdepth 1 --name ^$")
-                .FirstOrDefault(j => Cliente(Convert.ToInt64(j)) == cliente)) != null, 10), "O menu do ícone não abriu.");
-            Thread.Sleep(1000); // o menu também assenta antes do clique
+            EsperaEAssenta(() => (menu = Janelas("--onlyvisible --maxdepth 1 --name ^$")
+                .FirstOrDefault(j => Cliente(Convert.ToInt64(j)) == cliente)) != null, "O menu do ícone não abriu.");
             Xdotool($"mousemove --window {menu} 20 {12 + 22 * pItem} click 1");
         }
 
