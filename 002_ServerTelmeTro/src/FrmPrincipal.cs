@@ -141,192 +141,200 @@ namespace ServerTelmeTro
             // Converte para String e soma no que já foi recebido anteriormente
             sRecebido += Encoding.ASCII.GetString(bytes, 0, bytesRec);
 
-            if (sRecebido != "")
+            // Um campo que não converte, ou que falta, responde o erro e não deixa o cliente esperando.
+            try
             {
-                if (sRecebido == "GetListaVendedores")
+                if (sRecebido != "")
                 {
-                    RetConsulta = fb.GetListaVendedores();
-                }
-                else if (sRecebido == "GetListaGrupos")
-                {
-                    RetConsulta = fb.GetListaGrupos();
-                }
-                else if (sRecebido.Contains("GetListaProdutos"))
-                {
-                    if (sRecebido.Contains("|"))
+                    if (sRecebido == "GetListaVendedores")
                     {
-                        string[] sRecebidoQuebrado = sRecebido.Split(cEspacamento);
-                        RetConsulta = fb.GetListaProdutos(sRecebidoQuebrado[1]);
+                        RetConsulta = fb.GetListaVendedores();
                     }
-                }
-                else if (sRecebido == "GetListaDeMesas")
-                {
-                    RetConsulta = fb.GetListaDeMesas();
-                }
-                else if (sRecebido.Contains("GetItensMesa"))
-                {
-                    if (sRecebido.Contains("|"))
+                    else if (sRecebido == "GetListaGrupos")
                     {
-                        string[] sRecebidoQuebrado = sRecebido.Split(cEspacamento);
-                        RetConsulta = fb.GetItensMesa(sRecebidoQuebrado[1]);
+                        RetConsulta = fb.GetListaGrupos();
                     }
-                }
-                else if (sRecebido.Contains("InsertItensMesa"))
-                {
-                    if (sRecebido.Contains("|"))
+                    else if (sRecebido.Contains("GetListaProdutos"))
                     {
-                        //Cria lista de item
-                        List<Itens> lItens = new List<Itens>();
-                        string[] sRecebidoQuebrado = sRecebido.Split(cEspacamento);
-                        if (sRecebidoQuebrado.Length == 10)
+                        if (sRecebido.Contains("|"))
                         {
-                            int iCod = Convert.ToInt32(sRecebidoQuebrado[1]);
-                            int iCodProduto = Convert.ToInt32(sRecebidoQuebrado[2]);
-                            int iCodGracom = Convert.ToInt32(sRecebidoQuebrado[3]);
-                            /* Ajusta a quantidade */
-                            float dQuantidade = float.Parse(sRecebidoQuebrado[4], CultureInfo.InvariantCulture.NumberFormat);
-                            int iCodEmp = Convert.ToInt32(sRecebidoQuebrado[5]);
-                            string sObs = sRecebidoQuebrado[6];
-                            int iNumPedido = Convert.ToInt32(sRecebidoQuebrado[7]);
+                            string[] sRecebidoQuebrado = sRecebido.Split(cEspacamento);
+                            RetConsulta = fb.GetListaProdutos(sRecebidoQuebrado[1]);
+                        }
+                    }
+                    else if (sRecebido == "GetListaDeMesas")
+                    {
+                        RetConsulta = fb.GetListaDeMesas();
+                    }
+                    else if (sRecebido.Contains("GetItensMesa"))
+                    {
+                        if (sRecebido.Contains("|"))
+                        {
+                            string[] sRecebidoQuebrado = sRecebido.Split(cEspacamento);
+                            RetConsulta = fb.GetItensMesa(sRecebidoQuebrado[1]);
+                        }
+                    }
+                    else if (sRecebido.Contains("InsertItensMesa"))
+                    {
+                        if (sRecebido.Contains("|"))
+                        {
+                            //Cria lista de item
+                            List<Itens> lItens = new List<Itens>();
+                            string[] sRecebidoQuebrado = sRecebido.Split(cEspacamento);
+                            if (sRecebidoQuebrado.Length == 10)
+                            {
+                                int iCod = Convert.ToInt32(sRecebidoQuebrado[1]);
+                                int iCodProduto = Convert.ToInt32(sRecebidoQuebrado[2]);
+                                int iCodGracom = Convert.ToInt32(sRecebidoQuebrado[3]);
+                                /* Ajusta a quantidade */
+                                float dQuantidade = float.Parse(sRecebidoQuebrado[4], CultureInfo.InvariantCulture.NumberFormat);
+                                int iCodEmp = Convert.ToInt32(sRecebidoQuebrado[5]);
+                                string sObs = sRecebidoQuebrado[6];
+                                int iNumPedido = Convert.ToInt32(sRecebidoQuebrado[7]);
+                                DateTime dDataHora = DateTime.Now;
+                                string sNumMesaEntrega = sRecebidoQuebrado[9];
+
+                                lItens.Add(new Itens { CodPro = iCodProduto, Quantidade = dQuantidade, Obs = sObs, NumPedido = iNumPedido.ToString(), DataHora = dDataHora });
+
+                                Pedido pedido = new Pedido { CodMesa = iCod.ToString(), CodGarcom = iCodGracom, CodEmp = iCodEmp, NumPedido = iNumPedido.ToString(), NumMesaEntrega = sNumMesaEntrega, Impresso = false, Itens = lItens };
+
+                                RetConsulta = fb.InsertItensMesa(pedido).ToString();
+                            }
+                            else
+                            {
+                                RetConsulta = "Erro ao inserir itens.";
+                            }
+                        }
+                    }
+                    else if (sRecebido.Contains("InsertVariosItensMesa"))
+                    {
+                        if (sRecebido.Contains("#"))
+                        {
+                            //Cria lista de item
+                            List<Itens> lItens = new List<Itens>();
+                            string[] sRecebidoItem = sRecebido.Split(cSeparador);
+                            int iCod = 0;
+                            int iCodProduto = 0;
+                            int iCodGracom = 0;
+                            float dQuantidade = 0;
+                            int iCodEmp = 0;
+                            string sObs = "";
+                            int iNumPedido = 0;
                             DateTime dDataHora = DateTime.Now;
-                            string sNumMesaEntrega = sRecebidoQuebrado[9];
+                            string sNumMesaEntrega = "";
 
-                            lItens.Add(new Itens { CodPro = iCodProduto, Quantidade = dQuantidade, Obs = sObs, NumPedido = iNumPedido.ToString(), DataHora = dDataHora });
+                            for (int i = 1; i < sRecebidoItem.Length; i++)
+                            {
+                                string[] sRecebidoCampos = sRecebidoItem[i].Split(cEspacamento);
 
-                            Pedido pedido = new Pedido { CodMesa = iCod.ToString(), CodGarcom = iCodGracom, CodEmp = iCodEmp, NumPedido = iNumPedido.ToString(), NumMesaEntrega = sNumMesaEntrega, Impresso = false, Itens = lItens };
+                                for (int k = 0; k < sRecebidoCampos.Length; k++)
+                                {
+                                    iCod = Convert.ToInt32(sRecebidoCampos[0]);
+                                    iCodProduto = Convert.ToInt32(sRecebidoCampos[1]);
+                                    iCodGracom = Convert.ToInt32(sRecebidoCampos[2]);
+                                    /* Ajusta a quantidade */
+                                    dQuantidade = float.Parse(sRecebidoCampos[3], CultureInfo.InvariantCulture.NumberFormat);
+                                    iCodEmp = Convert.ToInt32(sRecebidoCampos[4]);
+                                    sObs = sRecebidoCampos[5];
+                                    iNumPedido = Convert.ToInt32(sRecebidoCampos[6]);
+                                    dDataHora = DateTime.Now;
+                                    sNumMesaEntrega = sRecebidoCampos[8];
+                                }
+
+                                lItens.Add(new Itens { CodPro = iCodProduto, Quantidade = dQuantidade, Obs = sObs, NumPedido = iNumPedido.ToString(), DataHora = dDataHora });
+                            }
+
+                            Pedido pedido = new Pedido { CodMesa = iCod.ToString(), CodGarcom = iCodGracom, CodEmp = iCodEmp, NumPedido = iNumPedido.ToString(), NumMesaEntrega = sNumMesaEntrega, Impresso = false, NomeGarcom = "Teste", Itens = lItens };
 
                             RetConsulta = fb.InsertItensMesa(pedido).ToString();
                         }
-                        else
-                        {
-                            RetConsulta = "Erro ao inserir itens.";
-                        }
                     }
-                }
-                else if (sRecebido.Contains("InsertVariosItensMesa"))
-                {
-                    if (sRecebido.Contains("#"))
+                    else if (sRecebido.Contains("Login"))
                     {
-                        //Cria lista de item
-                        List<Itens> lItens = new List<Itens>();
-                        string[] sRecebidoItem = sRecebido.Split(cSeparador);
-                        int iCod = 0;
-                        int iCodProduto = 0;
-                        int iCodGracom = 0;
-                        float dQuantidade = 0;
-                        int iCodEmp = 0;
-                        string sObs = "";
-                        int iNumPedido = 0;
-                        DateTime dDataHora = DateTime.Now;
-                        string sNumMesaEntrega = "";
-
-                        for (int i = 1; i < sRecebidoItem.Length; i++)
+                        if (sRecebido.Contains("|"))
                         {
-                            string[] sRecebidoCampos = sRecebidoItem[i].Split(cEspacamento);
-
-                            for (int k = 0; k < sRecebidoCampos.Length; k++)
+                            string[] sRecebidoQuebrado = sRecebido.Split(cEspacamento);
+                            if (sRecebidoQuebrado.Length == 5)
                             {
-                                iCod = Convert.ToInt32(sRecebidoCampos[0]);
-                                iCodProduto = Convert.ToInt32(sRecebidoCampos[1]);
-                                iCodGracom = Convert.ToInt32(sRecebidoCampos[2]);
-                                /* Ajusta a quantidade */
-                                dQuantidade = float.Parse(sRecebidoCampos[3], CultureInfo.InvariantCulture.NumberFormat);
-                                iCodEmp = Convert.ToInt32(sRecebidoCampos[4]);
-                                sObs = sRecebidoCampos[5];
-                                iNumPedido = Convert.ToInt32(sRecebidoCampos[6]);
-                                dDataHora = DateTime.Now;
-                                sNumMesaEntrega = sRecebidoCampos[8];
+                                string sUsuario = sRecebidoQuebrado[1];
+                                string sSenha = sRecebidoQuebrado[2];
+                                int iCodVendedor = Convert.ToInt32(sRecebidoQuebrado[3]);
+                                int iCodEmpresa = Convert.ToInt32(sRecebidoQuebrado[4]);
+
+                                RetConsulta = fb.Login(sUsuario, sSenha, iCodVendedor, iCodEmpresa);
                             }
-
-                            lItens.Add(new Itens { CodPro = iCodProduto, Quantidade = dQuantidade, Obs = sObs, NumPedido = iNumPedido.ToString(), DataHora = dDataHora });
+                            else
+                            {
+                                RetConsulta = "Erro ao fazer o Login.";
+                            }
                         }
-
-                        Pedido pedido = new Pedido { CodMesa = iCod.ToString(), CodGarcom = iCodGracom, CodEmp = iCodEmp, NumPedido = iNumPedido.ToString(), NumMesaEntrega = sNumMesaEntrega, Impresso = false, NomeGarcom = "Teste", Itens = lItens };
-
-                        RetConsulta = fb.InsertItensMesa(pedido).ToString();
                     }
-                }
-                else if (sRecebido.Contains("Login"))
-                {
-                    if (sRecebido.Contains("|"))
+                    else if (sRecebido.Contains("GetImagemProd"))
                     {
-                        string[] sRecebidoQuebrado = sRecebido.Split(cEspacamento);
-                        if (sRecebidoQuebrado.Length == 5)
+                        if (sRecebido.Contains("|"))
                         {
-                            string sUsuario = sRecebidoQuebrado[1];
-                            string sSenha = sRecebidoQuebrado[2];
-                            int iCodVendedor = Convert.ToInt32(sRecebidoQuebrado[3]);
-                            int iCodEmpresa = Convert.ToInt32(sRecebidoQuebrado[4]);
+                            string[] sRecebidoQuebrado = sRecebido.Split(cEspacamento);
+                            if (sRecebidoQuebrado.Length == 2)
+                            {
+                                string sCodPro = sRecebidoQuebrado[1];
 
-                            RetConsulta = fb.Login(sUsuario, sSenha, iCodVendedor, iCodEmpresa);
-                        }
-                        else
-                        {
-                            RetConsulta = "Erro ao fazer o Login.";
+                                bImg = fb.GetImagemProd(sCodPro);
+                            }
+                            else
+                            {
+                                RetConsulta = "Erro ao fazer consulta da imagem.";
+                            }
                         }
                     }
-                }
-                else if (sRecebido.Contains("GetImagemProd"))
-                {
-                    if (sRecebido.Contains("|"))
+                    else if (sRecebido.Contains("GetExistImagem"))
                     {
-                        string[] sRecebidoQuebrado = sRecebido.Split(cEspacamento);
-                        if (sRecebidoQuebrado.Length == 2)
+                        if (sRecebido.Contains("|"))
                         {
-                            string sCodPro = sRecebidoQuebrado[1];
+                            string[] sRecebidoQuebrado = sRecebido.Split(cEspacamento);
+                            if (sRecebidoQuebrado.Length == 2)
+                            {
+                                string sCodPro = sRecebidoQuebrado[1];
 
-                            bImg = fb.GetImagemProd(sCodPro);
-                        }
-                        else
-                        {
-                            RetConsulta = "Erro ao fazer consulta da imagem.";
+                                RetConsulta = fb.GetExistImagem(sCodPro);
+                            }
+                            else
+                            {
+                                RetConsulta = "Erro ao verificar se imagem existe.";
+                            }
                         }
                     }
-                }
-                else if (sRecebido.Contains("GetExistImagem"))
-                {
-                    if (sRecebido.Contains("|"))
+                    else if (sRecebido.Contains("Configuracao"))
                     {
-                        string[] sRecebidoQuebrado = sRecebido.Split(cEspacamento);
-                        if (sRecebidoQuebrado.Length == 2)
+                        if (sRecebido.Contains("|"))
                         {
-                            string sCodPro = sRecebidoQuebrado[1];
-
-                            RetConsulta = fb.GetExistImagem(sCodPro);
-                        }
-                        else
-                        {
-                            RetConsulta = "Erro ao verificar se imagem existe.";
+                            string[] sRecebidoQuebrado = sRecebido.Split(cEspacamento);
+                            if (sRecebidoQuebrado[1] == "UsaImagemProd")
+                            {
+                                RetConsulta = fb.UsaImagemProd();
+                            }
+                            else if (sRecebidoQuebrado[1] == "MesaOuComanda")
+                            {
+                                RetConsulta = fb.MesaOuComanda(1);
+                            }
+                            else if (sRecebidoQuebrado[1] == "UsaSenhaConf")
+                            {
+                                RetConsulta = fb.UsaSenhaConfirmacao(1);
+                            }
+                            else if (sRecebidoQuebrado[1] == "SenhaConfirmacao")
+                            {
+                                RetConsulta = fb.GetSenhaConfirmacao(1);
+                            }
                         }
                     }
-                }
-                else if (sRecebido.Contains("Configuracao"))
-                {
-                    if (sRecebido.Contains("|"))
+                    else
                     {
-                        string[] sRecebidoQuebrado = sRecebido.Split(cEspacamento);
-                        if (sRecebidoQuebrado[1] == "UsaImagemProd")
-                        {
-                            RetConsulta = fb.UsaImagemProd();
-                        }
-                        else if (sRecebidoQuebrado[1] == "MesaOuComanda")
-                        {
-                            RetConsulta = fb.MesaOuComanda(1);
-                        }
-                        else if (sRecebidoQuebrado[1] == "UsaSenhaConf")
-                        {
-                            RetConsulta = fb.UsaSenhaConfirmacao(1);
-                        }
-                        else if (sRecebidoQuebrado[1] == "SenhaConfirmacao")
-                        {
-                            RetConsulta = fb.GetSenhaConfirmacao(1);
-                        }
+                        RetConsulta = "Função não definida.";
                     }
                 }
-                else
-                {
-                    RetConsulta = "Função não definida.";
-                }
+            }
+            catch (Exception erro)
+            {
+                RetConsulta = "Erro : " + erro.Message;
             }
 
             // Identificação do IP de Origem
@@ -401,83 +409,92 @@ namespace ServerTelmeTro
             lbVersao.Text = "Versão : " + sVersao;
 
             // Atualiza a versão caso o PC estaja conectado a internet
-            if (IsConnected())
+            try
             {
-                WebClient wc = new WebClient();
-                string sVersaoDoSite = wc.DownloadString(sUrlBase + "/updateservertelmetro.txt");
-
-                int sVersaoAtual;
-                int sVersaoSite;
-
-                // Versão do site deve vir em númerico ex.: 1.0.0.9 - 10.10.09
-                if (int.TryParse(sVersao.Replace(".", ""), out sVersaoAtual) &&
-                    int.TryParse(sVersaoDoSite.Substring(14, 5).Replace(".", ""), out sVersaoSite))
+                if (IsConnected())
                 {
-                    // Caso tenha uma versão mais recente no site, atualiza.
-                    if (sVersaoAtual < sVersaoSite)
+                    WebClient wc = new WebClient();
+                    string sVersaoDoSite = wc.DownloadString(sUrlBase + "/updateservertelmetro.txt");
+
+                    int sVersaoAtual;
+                    int sVersaoSite;
+
+                    // Versão do site deve vir em númerico ex.: 1.0.0.9 - 10.10.09
+                    if (int.TryParse(sVersao.Replace(".", ""), out sVersaoAtual) &&
+                        int.TryParse(sVersaoDoSite.Substring(14, 5).Replace(".", ""), out sVersaoSite))
                     {
-                        lbPerc.Visible = true;
-                        pBar.Visible = true;
-                        // Atualização da ServerTelmeTro
-                        await DownloadAsyncUpdate((sUrlBase + sVersaoDoSite), sCaminhoExe + @"\ServerTelmeTro_Now.exe");
-
-                        // Caso não exista o RestartServerFood.exe na pasta baixa ele também.
-                        if (!File.Exists(sCaminhoExe + @"\RestartServerFood.exe"))
+                        // Caso tenha uma versão mais recente no site, atualiza.
+                        if (sVersaoAtual < sVersaoSite)
                         {
-                            await DownloadAsyncUpdate((sUrlBase + "/RestartServerFood.exe"), sCaminhoExe + @"\RestartServerFood.exe");
-                        }
+                            lbPerc.Visible = true;
+                            pBar.Visible = true;
+                            // Atualização da ServerTelmeTro
+                            await DownloadAsyncUpdate((sUrlBase + sVersaoDoSite), sCaminhoExe + @"\ServerTelmeTro_Now.exe");
 
-                        // Caso não exista o CylaliaAtualiza.exe na pasta baixa ele também.
-                        if (!File.Exists(sPastaSigLight + @"\CylaliaAtualiza.exe"))
-                        {
-                            await DownloadAsyncUpdate((sUrlBase + "/CylaliaAtualiza.exe"), sPastaSigLight + @"\CylaliaAtualiza.exe");
-                        }
-
-                        // Caso não exista a pasta BaseNova, cria e efetua o download do BANCO.GDB nela.
-                        if (!Directory.Exists(sPastaSigLight + @"\BaseNova"))
-                        {
-                            Directory.CreateDirectory(sPastaSigLight + @"\BaseNova");
-                        }
-                        await DownloadAsyncUpdate((sUrlBase + "/BANCO.GDB"), sPastaSigLight + @"\BaseNova\BANCO.GDB");
-
-
-                        // Abrir restart para fechar e depois abrir novamente o programa
-                        string sArqExecutarRestart = System.Environment.CurrentDirectory.ToString() + "\\RestartServerFood.exe";
-
-                        // Efetua o update da base só se existir a base em Database
-                        if (File.Exists(sPastaSigLight + @"\CylaliaAtualiza.exe"))
-                        {
-                            if (File.Exists(sPastaSigLight + @"\Database\BANCO.GDB"))
+                            // Caso não exista o RestartServerFood.exe na pasta baixa ele também.
+                            if (!File.Exists(sCaminhoExe + @"\RestartServerFood.exe"))
                             {
-                                Process pAtualizaCylalia = new Process();
-                                pAtualizaCylalia.StartInfo.FileName = sPastaSigLight + @"\CylaliaAtualiza.exe";
-                                pAtualizaCylalia.StartInfo.Arguments = "AUTO";
-                                pAtualizaCylalia.Start();
-                                pAtualizaCylalia.WaitForExit();
+                                await DownloadAsyncUpdate((sUrlBase + "/RestartServerFood.exe"), sCaminhoExe + @"\RestartServerFood.exe");
                             }
-                        }
 
-                        if (File.Exists(sArqExecutarRestart))
-                        {
-                            System.Diagnostics.Process.Start(sArqExecutarRestart);
-                            Application.Exit();
-                        }
+                            // Caso não exista o CylaliaAtualiza.exe na pasta baixa ele também.
+                            if (!File.Exists(sPastaSigLight + @"\CylaliaAtualiza.exe"))
+                            {
+                                await DownloadAsyncUpdate((sUrlBase + "/CylaliaAtualiza.exe"), sPastaSigLight + @"\CylaliaAtualiza.exe");
+                            }
 
-                        lbPerc.Visible = false;
-                        pBar.Visible = false;
+                            // Caso não exista a pasta BaseNova, cria e efetua o download do BANCO.GDB nela.
+                            if (!Directory.Exists(sPastaSigLight + @"\BaseNova"))
+                            {
+                                Directory.CreateDirectory(sPastaSigLight + @"\BaseNova");
+                            }
+                            await DownloadAsyncUpdate((sUrlBase + "/BANCO.GDB"), sPastaSigLight + @"\BaseNova\BANCO.GDB");
+
+
+                            // Abrir restart para fechar e depois abrir novamente o programa
+                            string sArqExecutarRestart = System.Environment.CurrentDirectory.ToString() + "\\RestartServerFood.exe";
+
+                            // Efetua o update da base só se existir a base em Database
+                            if (File.Exists(sPastaSigLight + @"\CylaliaAtualiza.exe"))
+                            {
+                                if (File.Exists(sPastaSigLight + @"\Database\BANCO.GDB"))
+                                {
+                                    Process pAtualizaCylalia = new Process();
+                                    pAtualizaCylalia.StartInfo.FileName = sPastaSigLight + @"\CylaliaAtualiza.exe";
+                                    pAtualizaCylalia.StartInfo.Arguments = "AUTO";
+                                    pAtualizaCylalia.Start();
+                                    pAtualizaCylalia.WaitForExit();
+                                }
+                            }
+
+                            if (File.Exists(sArqExecutarRestart))
+                            {
+                                System.Diagnostics.Process.Start(sArqExecutarRestart);
+                                Application.Exit();
+                            }
+
+                            lbPerc.Visible = false;
+                            pBar.Visible = false;
+                        }
                     }
                 }
+            }
+            catch (WebException)
+            {
+                // Site de atualização fora do ar ou com erro: segue sem atualizar.
             }
 
             string sArqConfig = sCaminhoExe + "\\ConfigServerTelmeTro.ini";
             INIFile ini = new INIFile(sArqConfig);
-            string sAuto = ini.Read("Config", "IniciaAuto");
 
             if (!File.Exists(sArqConfig))
             {
                 FrmConfig conf = new FrmConfig();
                 conf.ShowDialog();
             }
+
+            // Lido depois do FrmConfig, que a primeira execução abre.
+            string sAuto = ini.Read("Config", "IniciaAuto");
 
             if (sAuto == "S")
             {

@@ -113,6 +113,8 @@ namespace ServerTelmeTro.Testes
             using (var cliente = new TcpClient("127.0.0.1", 211))
             using (var resposta = new MemoryStream())
             {
+                // Um servidor que não responde nem fecha falha o teste em vez de travá-lo.
+                cliente.ReceiveTimeout = 30000;
                 var stream = cliente.GetStream();
                 var bytes = Encoding.ASCII.GetBytes(pRequisicao);
                 stream.Write(bytes, 0, bytes.Length);

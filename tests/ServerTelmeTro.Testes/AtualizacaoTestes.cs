@@ -49,6 +49,26 @@ namespace ServerTelmeTro.Testes
         }
 
         [Fact]
+        public void SiteSemOArquivoDeVersaoNaoImpedeAEscuta()
+        {
+            string pasta = Ambiente.NovaPastaSistema();
+            Ambiente.GravaIni(pasta, "/tmp/nao-existe.GDB", "S");
+            string versaoSite = Path.Combine(Ambiente.SiteAtualizacao, "updateservertelmetro.txt");
+            File.Move(versaoSite, versaoSite + ".fora");
+            var processo = Ambiente.IniciaMono(pasta, "ServerTelmeTro.exe");
+            try
+            {
+                Assert.True(Ambiente.EsperaPorta(90), "Sem a versão no site o servidor não escutou.");
+            }
+            finally
+            {
+                File.Move(versaoSite + ".fora", versaoSite);
+                processo.Kill();
+                processo.WaitForExit();
+            }
+        }
+
+        [Fact]
         public void RestartServerFoodSemOsDoisExesGravaLogENaoMoveNada()
         {
             string pasta = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
