@@ -63,6 +63,19 @@ namespace ServerTelmeTro.Testes
         }
 
         [Fact]
+        public void CampoQueNaoConverteRespondeErro()
+        {
+            Assert.StartsWith("Erro : ", Ambiente.Envia("InsertItensMesa|x|10|1|1|1||0|0|"));
+        }
+
+        [Fact]
+        public void ItemQueFalhaFazOPedidoFalhar()
+        {
+            // A observação não cabe na coluna: o primeiro item falha, e o segundo não vira pedido.
+            Assert.Equal("", Ambiente.Envia($"InsertVariosItensMesa#6|10|1|1|1|{new string('a', 300)}|0|0|#6|20|1|1|1||0|0|"));
+        }
+
+        [Fact]
         public void Login()
         {
             Assert.Equal("Sucesso|MESA|ABRE_MESA", Ambiente.Envia("Login|1 - JOAO|123|1|1"));
@@ -94,13 +107,18 @@ namespace ServerTelmeTro.Testes
         }
 
         [Fact]
-        public void BancoInexistenteEhErroEGeraLog()
+        public void BancoInexistenteOuSenhaErradaEhErroEGeraLog()
         {
             Ambiente.GravaIni(s.Pasta, "/tmp/nao-existe.GDB", "S");
             try
             {
                 Assert.Equal("Erro ao acessar banco de dados", Ambiente.Envia("GetListaGrupos"));
                 Assert.Contains("Erro ao acessar o banco de dados", File.ReadAllText(Path.Combine(s.Pasta, "Log.log")));
+
+                // A senha do banco, quando o ini a traz, é a que GetCon usa.
+                Ambiente.GravaIni(s.Pasta, s.Banco, "S");
+                File.AppendAllText(Path.Combine(s.Pasta, "ConfigServerTelmeTro.ini"), "Senha=errada\n");
+                Assert.Equal("Erro", Ambiente.Envia("GetListaGrupos"));
             }
             finally
             {

@@ -14,7 +14,7 @@ namespace ServerTelmeTro.FireBird
         {
             try
             {
-                File.WriteAllText(Environment.CurrentDirectory.ToString() + @"\Log.log", pValor);
+                File.AppendAllText(Environment.CurrentDirectory.ToString() + @"\Log.log", pValor + Environment.NewLine);
             }
             catch (IOException ex)
             {
@@ -29,7 +29,11 @@ namespace ServerTelmeTro.FireBird
             {
                 if (File.Exists(strBanco))
                 {
-                    string vCon = "User ID = sysdba; Password = masterkey; " +
+                    // Usuário e senha do banco: [Config] Usuario e Senha, ou os padrões do Firebird.
+                    string strUsuario = ar.Read("Config", "Usuario");
+                    string strSenha = ar.Read("Config", "Senha");
+                    string vCon = "User ID = " + (strUsuario == "" ? "sysdba" : strUsuario) + "; " +
+                          "Password = " + (strSenha == "" ? "masterkey" : strSenha) + "; " +
                           "Database = localhost:" + strBanco + "; " +
                           "DataSource = localhost; Charset = NONE; ";
                     return vCon;
@@ -616,7 +620,7 @@ namespace ServerTelmeTro.FireBird
                         catch (FbException e)
                         {
                             GeraLog(e.ToString());
-                            result = ""; //ERRO
+                            return result = ""; //ERRO: o pedido não é impresso
                         }
                         finally
                         {
@@ -638,7 +642,7 @@ namespace ServerTelmeTro.FireBird
         private string GetNumPedido(DateTime pDataHora)
         {
             string vSql = "select(coalesce(max(PEDIDO_NUMERO), 0) + 1) NUMERO from itens_conta_cliente where PEDIDO_DATA_HORA between '" +
-                          pDataHora.Subtract(TimeSpan.FromHours(DateTime.Now.Hour)).AddMinutes(-pDataHora.Minute).AddSeconds(-pDataHora.Second).ToString("dd.MM.yyyy HH:mm") +
+                          pDataHora.Subtract(TimeSpan.FromHours(pDataHora.Hour)).AddMinutes(-pDataHora.Minute).AddSeconds(-pDataHora.Second).ToString("dd.MM.yyyy HH:mm") +
                           "' and '" + pDataHora.ToString("dd.MM.yyyy HH:mm") + "'";
 
             using (FbConnection myCon = new FbConnection(GetCon()))
@@ -862,7 +866,7 @@ namespace ServerTelmeTro.FireBird
                         FbDataAdapter da = new FbDataAdapter();
                         da.SelectCommand = cmdUser;
                         string vRetorno = cmdUser.ExecuteScalar().ToString().ToLower();
-                        string vRetorno2 = char.ToUpper(vRetorno[0]) + vRetorno.Substring(1);
+                        string vRetorno2 = vRetorno == "" ? vRetorno : char.ToUpper(vRetorno[0]) + vRetorno.Substring(1);
                         return vRetorno2;
                     }
                     catch (FbException e)
