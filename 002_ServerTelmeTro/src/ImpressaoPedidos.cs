@@ -106,13 +106,14 @@ namespace ServerTelmeTro
         public bool ImprimirPedido(Pedido pPedido)
         {
             bool retorno = false;
+            bool falhou = false;
 
             // Each item's print locations are resolved first, with one query per location code, so
             // the grouping below works on location descriptions. ToList forces every lookup to run
             // before grouping starts.
             pPedido.Itens = pPedido.Itens.Select(item =>
             {
-                var locaisDoProduto = LocaisProdutos(item.CodPro, pPedido.CodEmp);
+                var locaisDoProduto = LocaisProdutos(item.CodPro, pPedido.CodEmp) ?? new List<int>();
                 List<string> locaisDescricao = locaisDoProduto.Select(codLocal => GetNomeLocal(codLocal, pPedido.CodEmp)).ToList();
                 item.LocaisImpressao = locaisDescricao;
                 return item;
@@ -133,6 +134,9 @@ namespace ServerTelmeTro
             foreach (var vGrupoImpressao in gruposPorLocal)
             {
                 string vPrinter = RetImpressora(vGrupoImpressao.LocalImpressao.Trim(), pPedido.CodEmp);
+                // A location that uses a monitor, or has no printer, gets no ticket: an empty
+                // PrinterName would send it to the default printer.
+                if (vPrinter == "") continue;
                 using (PrintDocument pd = new PrintDocument())
                 {
                     try
@@ -157,29 +161,24 @@ namespace ServerTelmeTro
                             PrinterName = vPrinter
                         };
                         pd.Print();
-                        // Every group overwrites retorno, so the result reflects the last group
-                        // only. Exceptions from earlier groups are swallowed and do not stop later
-                        // tickets.
+                        // A failed group does not stop later tickets, and no later success
+                        // hides it: falhou makes the result false.
                         retorno = true;
                     }
                     catch
                     {
-                        retorno = false;
+                        falhou = true;
                     }
                 }
             }
 
             // Returns false when no item has a location, because the loop never runs.
-            return retorno;
+            return retorno && !falhou;
         }
 
         private void Pd_PrintPage(object sender, PrintPageEventArgs e, Pedido pPedido, GrupoImpressao pGrupoImpressao)
         {
             Rectangle cabecalho = new Rectangle(0, 0, 290, 65);
-            Font topoResponsavelFonte = new Font("Arial", 23);
-            Font padraoFonte = new Font("Arial", 12);
-            Font lblNegritoFonte = new Font("Arial", 12, FontStyle.Bold);
-            Font lblTituloFonte = new Font("Arial", 16, FontStyle.Bold);
 
             float topoResponsavel = 22;
             float xPedido = cabecalho.X + 5;
@@ -188,6 +187,11 @@ namespace ServerTelmeTro
 
             using (SolidBrush fundoBranco = new SolidBrush(Color.White))
             using (SolidBrush fundoPreto = new SolidBrush(Color.Black))
+            using (Pen canetaPreta = new Pen(fundoPreto, 2))
+            using (Font topoResponsavelFonte = new Font("Arial", 23))
+            using (Font padraoFonte = new Font("Arial", 12))
+            using (Font lblNegritoFonte = new Font("Arial", 12, FontStyle.Bold))
+            using (Font lblTituloFonte = new Font("Arial", 16, FontStyle.Bold))
             {
                 e.Graphics.FillRectangle(fundoPreto, cabecalho);
                 e.Graphics.DrawString("Pedido", padraoFonte, fundoBranco, xPedido + 2, yPedido);
@@ -209,10 +213,10 @@ namespace ServerTelmeTro
                 e.Graphics.DrawString(pPedido.MesaOuComanda + "  : " + pPedido.CodMesa.PadLeft(6, '0'), padraoFonte, fundoPreto, cabecalho.X, 130);
                 e.Graphics.DrawString("Cliente : ", padraoFonte, fundoPreto, cabecalho.X, 150);
                 e.Graphics.DrawString($"Garçom : {pPedido.CodGarcom} - {GetNomeVendedor(pPedido.CodGarcom)}", padraoFonte, fundoPreto, cabecalho.X, 170);
-                e.Graphics.DrawLine(new Pen(fundoPreto, 2), 3, 200, 270, 200);
+                e.Graphics.DrawLine(canetaPreta, 3, 200, 270, 200);
                 e.Graphics.DrawString("Qtd.", lblNegritoFonte, fundoPreto, cabecalho.X, 200);
                 e.Graphics.DrawString("Descrição", lblNegritoFonte, fundoPreto, cabecalho.X + 60, 200);
-                e.Graphics.DrawLine(new Pen(fundoPreto, 2), 3, 220, 270, 220);
+                e.Graphics.DrawLine(canetaPreta, 3, 220, 270, 220);
 
                 // Items start below the column header line at y = 220. Each wrapped line adds one
                 // font height, and one more height follows each item and each note.
@@ -292,7 +296,7 @@ namespace ServerTelmeTro
 
         /// <summary>
         /// Returns "Erro" on FbException, and that text is then used as a location description like
-        /// any other.
+        /// any other. A code with no row returns "", which names no printer, so it prints nothing.
         /// </summary>
         public string GetNomeLocal(int pLocal, int pCodEmp)
         {
@@ -312,7 +316,7 @@ namespace ServerTelmeTro
                         FbDataAdapter sqlda = new FbDataAdapter();
                         sqlda.SelectCommand = sqlcmd;
 
-                        return sqlcmd.ExecuteScalar().ToString();
+                        return Convert.ToString(sqlcmd.ExecuteScalar());
                     }
                     catch (FbException ex)
                     {
@@ -344,7 +348,7 @@ namespace ServerTelmeTro
                         FbDataAdapter sqlda = new FbDataAdapter();
                         sqlda.SelectCommand = sqlcmd;
 
-                        return sqlcmd.ExecuteScalar().ToString();
+                        return Convert.ToString(sqlcmd.ExecuteScalar());
                     }
                     catch (FbException ex)
                     {

@@ -39,6 +39,12 @@ namespace ServerTelmeTro.Testes
             Assert.Contains("FAROFA", cozinha);
             Assert.Contains("bem passado", cozinha);
             Assert.DoesNotContain("SUCO", cozinha);
+
+            // O pudim tem um local que não existe: fica sem ticket, e o suco sai.
+            inicio = DateTime.Now.AddSeconds(-1);
+            pedido = Ambiente.Envia("InsertVariosItensMesa#7|30|1|1|1||0|0|#7|10|1|1|1|sem pudim|0|0|");
+            Assert.Matches(@"^\d+$", pedido);
+            Assert.Contains(pedido.PadLeft(4, '0'), Tickets(inicio, "sem pudim", 1).Single());
         }
 
         /// <summary>Espera os PDFs novos que contêm pTexto e retorna o texto deles.</summary>

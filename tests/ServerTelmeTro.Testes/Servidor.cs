@@ -31,6 +31,8 @@ namespace ServerTelmeTro.Testes
                 "INSERT INTO REST_LOCAIS_IMP VALUES (2, 1, 'BAR', 'Cozinha', 'NAO')",
                 "INSERT INTO PRODUTO_REST_IMP VALUES (10, 2, 1)",
                 "INSERT INTO PRODUTO_REST_IMP VALUES (20, 1, 1)",
+                "INSERT INTO PRODUTO VALUES (30, 'Pudim', 'PUDIM', 9, NULL, NULL, 3, 'S', 'S')",
+                "INSERT INTO PRODUTO_REST_IMP VALUES (30, 5, 1)", // o local 5 não existe
                 "INSERT INTO PARAMETROS VALUES (1, 'MESA', 'S', 'S', 'S', '4321')");
             for (int mesa = 1; mesa <= 9; mesa++)
                 Ambiente.Executa(Banco, $"INSERT INTO MESAS_ADICIONAIS VALUES ({mesa}, 1, '{mesa:000000}', NULL, '{(mesa == 9 ? "S" : "N")}', NULL)");
