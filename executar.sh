@@ -24,7 +24,7 @@ fi
 # O banco da loja, o caminho a informar em Configurações.
 banco=/var/lib/firebird/3.0/data/BANCO.GDB
 if [ ! -f "$banco" ]; then
-  printf "CREATE DATABASE 'localhost:%s';\nINPUT '%s';\n" "$banco" "$raiz/002_ServerTelmeTro/Banco/BANCO.sql" \
+  printf "CREATE DATABASE 'localhost:%s';\nINPUT '%s';\n" "$banco" "$raiz/ServerTelmeTro/Banco/BANCO.sql" \
     | isql-fb -q -bail -user SYSDBA -password masterkey
 fi
 
@@ -46,10 +46,10 @@ bash stubs/atualizacao/site.sh
 # MONO_IOMAP: os caminhos com "\" do código. MONO_PATH e LD_LIBRARY_PATH: um exe que o programa
 # inicia por um desses caminhos acha as DLLs e a libwininet.so da pasta dele.
 export MONO_IOMAP=all
-saida=$raiz/002_ServerTelmeTro/bin/Debug/net48
+saida=$raiz/ServerTelmeTro/bin/Debug/net48
 case "${1:-testes}" in
   testes)   exec dotnet test ServerTelmeTro.slnx --no-build ;;
   servidor) cd "$saida" && MONO_PATH=$saida LD_LIBRARY_PATH=$saida exec mono ServerTelmeTro.exe ;;
-  restart)  cp -n 001_RestartServerFood/bin/Debug/net48/RestartServerFood.exe "$saida/"
+  restart)  cp -n RestartServerFood/bin/Debug/net48/RestartServerFood.exe "$saida/"
             cd "$saida" && MONO_PATH=$saida LD_LIBRARY_PATH=$saida exec mono RestartServerFood.exe ;;
 esac

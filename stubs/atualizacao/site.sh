@@ -9,13 +9,13 @@ set -euo pipefail
 cd "$(dirname "$0")/../.."
 www=stubs/atualizacao/www/servergarcom
 mkdir -p "$www"
-versao=$(sed -n 's:.*<Version>\(.*\)</Version>.*:\1:p' 002_ServerTelmeTro/ServerTelmeTro.csproj)
-dotnet build 002_ServerTelmeTro/ServerTelmeTro.csproj -c Release -p:Version=1.0.1 -nologo -v q
-cp 002_ServerTelmeTro/bin/Release/net48/ServerTelmeTro.exe "$www/ServerTelmeTro1.0.1.exe"
-cp 001_RestartServerFood/bin/Debug/net48/RestartServerFood.exe stubs/CylaliaAtualiza/bin/Debug/net48/CylaliaAtualiza.exe "$www/"
+versao=$(sed -n 's:.*<Version>\(.*\)</Version>.*:\1:p' ServerTelmeTro/ServerTelmeTro.csproj)
+dotnet build ServerTelmeTro/ServerTelmeTro.csproj -c Release -p:Version=1.0.1 -nologo -v q
+cp ServerTelmeTro/bin/Release/net48/ServerTelmeTro.exe "$www/ServerTelmeTro1.0.1.exe"
+cp RestartServerFood/bin/Debug/net48/RestartServerFood.exe stubs/CylaliaAtualiza/bin/Debug/net48/CylaliaAtualiza.exe "$www/"
 if [ ! -f "$www/BANCO.GDB" ]; then
   novo=/tmp/site-BANCO-$$.GDB
-  printf "CREATE DATABASE 'localhost:%s';\nINPUT '%s';\n" "$novo" "$PWD/002_ServerTelmeTro/Banco/BANCO.sql" \
+  printf "CREATE DATABASE 'localhost:%s';\nINPUT '%s';\n" "$novo" "$PWD/ServerTelmeTro/Banco/BANCO.sql" \
     | isql-fb -q -bail -user SYSDBA -password masterkey
   cp "$novo" "$www/BANCO.GDB"
   rm -f "$novo"

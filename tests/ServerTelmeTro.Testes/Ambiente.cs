@@ -21,7 +21,7 @@ namespace ServerTelmeTro.Testes
     {
         public static readonly string Raiz = AcharRaiz();
         public static readonly string SiteAtualizacao = Path.Combine(Raiz, "stubs/atualizacao/www/servergarcom");
-        static readonly string Saida = Path.Combine(Raiz, "002_ServerTelmeTro/bin/Debug/net48");
+        static readonly string Saida = Path.Combine(Raiz, "ServerTelmeTro/bin/Debug/net48");
 
         static string AcharRaiz()
         {
@@ -48,7 +48,7 @@ namespace ServerTelmeTro.Testes
         {
             var banco = Path.Combine("/tmp", "teste-" + Guid.NewGuid().ToString("N") + ".GDB");
             var isql = Processo("isql-fb", "-q -bail -user SYSDBA -password masterkey", null);
-            isql.StandardInput.Write($"CREATE DATABASE 'localhost:{banco}';\nINPUT '{Raiz}/002_ServerTelmeTro/Banco/BANCO.sql';\n");
+            isql.StandardInput.Write($"CREATE DATABASE 'localhost:{banco}';\nINPUT '{Raiz}/ServerTelmeTro/Banco/BANCO.sql';\n");
             isql.StandardInput.Close();
             isql.WaitForExit();
             Assert.True(isql.ExitCode == 0, isql.StandardError.ReadToEnd());

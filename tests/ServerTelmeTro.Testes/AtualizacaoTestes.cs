@@ -73,7 +73,7 @@ namespace ServerTelmeTro.Testes
         {
             string pasta = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(pasta);
-            File.Copy(Path.Combine(Ambiente.Raiz, "001_RestartServerFood/bin/Debug/net48/RestartServerFood.exe"), Path.Combine(pasta, "RestartServerFood.exe"));
+            File.Copy(Path.Combine(Ambiente.Raiz, "RestartServerFood/bin/Debug/net48/RestartServerFood.exe"), Path.Combine(pasta, "RestartServerFood.exe"));
             File.WriteAllText(Path.Combine(pasta, "ServerTelmeTro.exe"), "atual");
 
             var restart = Ambiente.IniciaMono(pasta, "RestartServerFood.exe");
