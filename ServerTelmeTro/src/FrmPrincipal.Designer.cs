@@ -32,9 +32,9 @@ namespace ServerTelmeTro
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FrmPrincipal));
             this.BtnIniciar = new System.Windows.Forms.Button();
             this.BtnConfig = new System.Windows.Forms.Button();
-            this.BtnSair = new System.Windows.Forms.Button();
+            this.BtnMinimizar = new System.Windows.Forms.Button();
             this.ListBoxStatus = new System.Windows.Forms.ListBox();
-            this.LbMinimizar = new System.Windows.Forms.Label();
+            this.LbSair = new System.Windows.Forms.Label();
             this.pBar = new System.Windows.Forms.ProgressBar();
             this.lbPerc = new System.Windows.Forms.Label();
             this.lbVersao = new System.Windows.Forms.Label();
@@ -70,20 +70,20 @@ namespace ServerTelmeTro
             this.BtnConfig.UseVisualStyleBackColor = true;
             this.BtnConfig.Click += new System.EventHandler(this.BtnConfig_Click);
             // 
-            // BtnSair
+            // BtnMinimizar
             // 
-            this.BtnSair.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-            this.BtnSair.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(35)))), ((int)(((byte)(36)))), ((int)(((byte)(31)))));
-            this.BtnSair.FlatAppearance.BorderColor = System.Drawing.Color.White;
-            this.BtnSair.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            this.BtnSair.ForeColor = System.Drawing.SystemColors.Control;
-            this.BtnSair.Location = new System.Drawing.Point(503, 329);
-            this.BtnSair.Name = "BtnSair";
-            this.BtnSair.Size = new System.Drawing.Size(75, 23);
-            this.BtnSair.TabIndex = 3;
-            this.BtnSair.Text = "Minimizar";
-            this.BtnSair.UseVisualStyleBackColor = false;
-            this.BtnSair.Click += new System.EventHandler(this.BtnSair_Click);
+            this.BtnMinimizar.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            this.BtnMinimizar.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(35)))), ((int)(((byte)(36)))), ((int)(((byte)(31)))));
+            this.BtnMinimizar.FlatAppearance.BorderColor = System.Drawing.Color.White;
+            this.BtnMinimizar.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            this.BtnMinimizar.ForeColor = System.Drawing.SystemColors.Control;
+            this.BtnMinimizar.Location = new System.Drawing.Point(503, 329);
+            this.BtnMinimizar.Name = "BtnMinimizar";
+            this.BtnMinimizar.Size = new System.Drawing.Size(75, 23);
+            this.BtnMinimizar.TabIndex = 3;
+            this.BtnMinimizar.Text = "Minimizar";
+            this.BtnMinimizar.UseVisualStyleBackColor = false;
+            this.BtnMinimizar.Click += new System.EventHandler(this.BtnMinimizar_Click);
             // 
             // ListBoxStatus
             // 
@@ -98,17 +98,17 @@ namespace ServerTelmeTro
             this.ListBoxStatus.Size = new System.Drawing.Size(568, 290);
             this.ListBoxStatus.TabIndex = 4;
             // 
-            // LbMinimizar
+            // LbSair
             // 
-            this.LbMinimizar.AutoSize = true;
-            this.LbMinimizar.Cursor = System.Windows.Forms.Cursors.Hand;
-            this.LbMinimizar.ForeColor = System.Drawing.Color.Red;
-            this.LbMinimizar.Location = new System.Drawing.Point(563, 6);
-            this.LbMinimizar.Name = "LbMinimizar";
-            this.LbMinimizar.Size = new System.Drawing.Size(14, 13);
-            this.LbMinimizar.TabIndex = 5;
-            this.LbMinimizar.Text = "X";
-            this.LbMinimizar.Click += new System.EventHandler(this.LbMinimizar_Click);
+            this.LbSair.AutoSize = true;
+            this.LbSair.Cursor = System.Windows.Forms.Cursors.Hand;
+            this.LbSair.ForeColor = System.Drawing.Color.Red;
+            this.LbSair.Location = new System.Drawing.Point(563, 6);
+            this.LbSair.Name = "LbSair";
+            this.LbSair.Size = new System.Drawing.Size(14, 13);
+            this.LbSair.TabIndex = 5;
+            this.LbSair.Text = "X";
+            this.LbSair.Click += new System.EventHandler(this.LbSair_Click);
             // 
             // pBar
             // 
@@ -153,9 +153,9 @@ namespace ServerTelmeTro
             this.Controls.Add(this.lbVersao);
             this.Controls.Add(this.lbPerc);
             this.Controls.Add(this.pBar);
-            this.Controls.Add(this.LbMinimizar);
+            this.Controls.Add(this.LbSair);
             this.Controls.Add(this.ListBoxStatus);
-            this.Controls.Add(this.BtnSair);
+            this.Controls.Add(this.BtnMinimizar);
             this.Controls.Add(this.BtnConfig);
             this.Controls.Add(this.BtnIniciar);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
@@ -178,10 +178,10 @@ namespace ServerTelmeTro
         #endregion
         private System.Windows.Forms.Button BtnIniciar;
         private System.Windows.Forms.Button BtnConfig;
-        private System.Windows.Forms.Button BtnSair;
+        private System.Windows.Forms.Button BtnMinimizar;
 
         private System.Windows.Forms.ListBox ListBoxStatus;
-        private System.Windows.Forms.Label LbMinimizar;
+        private System.Windows.Forms.Label LbSair;
         private System.Windows.Forms.ProgressBar pBar;
         private System.Windows.Forms.Label lbPerc;
         private System.Windows.Forms.Label lbVersao;

@@ -19,7 +19,7 @@ namespace ServerTelmeTro
 {
     public partial class FrmPrincipal : Form
     {
-        private Socket skEnvia;
+        private Socket skServidor;
         private bool Clicou = false;
         private Point clickedAt;
 
@@ -83,11 +83,11 @@ namespace ServerTelmeTro
         {
             IPEndPoint ipServidor = new IPEndPoint(IPAddress.Any, pPortaServidor);
 
-            if (skEnvia == null)
+            if (skServidor == null)
             {
-                skEnvia = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                skEnvia.Bind(ipServidor);
-                skEnvia.Listen(12);
+                skServidor = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                skServidor.Bind(ipServidor);
+                skServidor.Listen(12);
             }
 
             AcessoFb fb = new AcessoFb();
@@ -97,7 +97,7 @@ namespace ServerTelmeTro
                 try
                 {
                     // Aguarda a conexão de um cliente e trata em outro thread
-                    Socket skEnvio = skEnvia.Accept();
+                    Socket skEnvio = skServidor.Accept();
                     Thread tCliente = new Thread(() => TrataClienteAsync(skEnvio, fb));
                     tCliente.Start();
 
@@ -185,7 +185,7 @@ namespace ServerTelmeTro
                             {
                                 int iCod = Convert.ToInt32(sRecebidoQuebrado[1]);
                                 int iCodProduto = Convert.ToInt32(sRecebidoQuebrado[2]);
-                                int iCodGracom = Convert.ToInt32(sRecebidoQuebrado[3]);
+                                int iCodGarcom = Convert.ToInt32(sRecebidoQuebrado[3]);
                                 /* Ajusta a quantidade */
                                 float dQuantidade = float.Parse(sRecebidoQuebrado[4], CultureInfo.InvariantCulture.NumberFormat);
                                 int iCodEmp = Convert.ToInt32(sRecebidoQuebrado[5]);
@@ -196,7 +196,7 @@ namespace ServerTelmeTro
 
                                 lItens.Add(new Itens { CodPro = iCodProduto, Quantidade = dQuantidade, Obs = sObs, NumPedido = iNumPedido.ToString(), DataHora = dDataHora });
 
-                                Pedido pedido = new Pedido { CodMesa = iCod.ToString(), CodGarcom = iCodGracom, CodEmp = iCodEmp, NumPedido = iNumPedido.ToString(), NumMesaEntrega = sNumMesaEntrega, Impresso = false, Itens = lItens };
+                                Pedido pedido = new Pedido { CodMesa = iCod.ToString(), CodGarcom = iCodGarcom, CodEmp = iCodEmp, NumPedido = iNumPedido.ToString(), NumMesaEntrega = sNumMesaEntrega, Impresso = false, Itens = lItens };
 
                                 RetConsulta = fb.InsertItensMesa(pedido).ToString();
                             }
@@ -215,7 +215,7 @@ namespace ServerTelmeTro
                             string[] sRecebidoItem = sRecebido.Split(cSeparador);
                             int iCod = 0;
                             int iCodProduto = 0;
-                            int iCodGracom = 0;
+                            int iCodGarcom = 0;
                             float dQuantidade = 0;
                             int iCodEmp = 0;
                             string sObs = "";
@@ -231,7 +231,7 @@ namespace ServerTelmeTro
                                 {
                                     iCod = Convert.ToInt32(sRecebidoCampos[0]);
                                     iCodProduto = Convert.ToInt32(sRecebidoCampos[1]);
-                                    iCodGracom = Convert.ToInt32(sRecebidoCampos[2]);
+                                    iCodGarcom = Convert.ToInt32(sRecebidoCampos[2]);
                                     /* Ajusta a quantidade */
                                     dQuantidade = float.Parse(sRecebidoCampos[3], CultureInfo.InvariantCulture.NumberFormat);
                                     iCodEmp = Convert.ToInt32(sRecebidoCampos[4]);
@@ -244,7 +244,7 @@ namespace ServerTelmeTro
                                 lItens.Add(new Itens { CodPro = iCodProduto, Quantidade = dQuantidade, Obs = sObs, NumPedido = iNumPedido.ToString(), DataHora = dDataHora });
                             }
 
-                            Pedido pedido = new Pedido { CodMesa = iCod.ToString(), CodGarcom = iCodGracom, CodEmp = iCodEmp, NumPedido = iNumPedido.ToString(), NumMesaEntrega = sNumMesaEntrega, Impresso = false, NomeGarcom = "Teste", Itens = lItens };
+                            Pedido pedido = new Pedido { CodMesa = iCod.ToString(), CodGarcom = iCodGarcom, CodEmp = iCodEmp, NumPedido = iNumPedido.ToString(), NumMesaEntrega = sNumMesaEntrega, Impresso = false, NomeGarcom = "Teste", Itens = lItens };
 
                             RetConsulta = fb.InsertItensMesa(pedido).ToString();
                         }
@@ -385,12 +385,12 @@ namespace ServerTelmeTro
             conf.ShowDialog();
         }
 
-        private void BtnSair_Click(object sender, EventArgs e)
+        private void BtnMinimizar_Click(object sender, EventArgs e)
         {
             this.WindowState = FormWindowState.Minimized;
         }
 
-        private void LbMinimizar_Click(object sender, EventArgs e)
+        private void LbSair_Click(object sender, EventArgs e)
         {
             System.Environment.Exit(Environment.ExitCode);
         }
@@ -416,15 +416,15 @@ namespace ServerTelmeTro
                     WebClient wc = new WebClient();
                     string sVersaoDoSite = wc.DownloadString(sUrlBase + "/updateservertelmetro.txt");
 
-                    int sVersaoAtual;
-                    int sVersaoSite;
+                    int iVersaoAtual;
+                    int iVersaoSite;
 
                     // Versão do site deve vir em númerico ex.: 1.0.0.9 - 10.10.09
-                    if (int.TryParse(sVersao.Replace(".", ""), out sVersaoAtual) &&
-                        int.TryParse(sVersaoDoSite.Substring(14, 5).Replace(".", ""), out sVersaoSite))
+                    if (int.TryParse(sVersao.Replace(".", ""), out iVersaoAtual) &&
+                        int.TryParse(sVersaoDoSite.Substring(14, 5).Replace(".", ""), out iVersaoSite))
                     {
                         // Caso tenha uma versão mais recente no site, atualiza.
-                        if (sVersaoAtual < sVersaoSite)
+                        if (iVersaoAtual < iVersaoSite)
                         {
                             lbPerc.Visible = true;
                             pBar.Visible = true;
