@@ -198,7 +198,7 @@ namespace ServerTelmeTro
 
                                 Pedido pedido = new Pedido { CodMesa = iCod.ToString(), CodGarcom = iCodGarcom, CodEmp = iCodEmp, NumPedido = iNumPedido.ToString(), NumMesaEntrega = sNumMesaEntrega, Impresso = false, Itens = lItens };
 
-                                RetConsulta = fb.InsertItensMesa(pedido).ToString();
+                                RetConsulta = fb.InsertItensMesa(pedido);
                             }
                             else
                             {
@@ -246,7 +246,7 @@ namespace ServerTelmeTro
 
                             Pedido pedido = new Pedido { CodMesa = iCod.ToString(), CodGarcom = iCodGarcom, CodEmp = iCodEmp, NumPedido = iNumPedido.ToString(), NumMesaEntrega = sNumMesaEntrega, Impresso = false, NomeGarcom = "Teste", Itens = lItens };
 
-                            RetConsulta = fb.InsertItensMesa(pedido).ToString();
+                            RetConsulta = fb.InsertItensMesa(pedido);
                         }
                     }
                     else if (sRecebido.Contains("Login"))
@@ -399,8 +399,8 @@ namespace ServerTelmeTro
         {
             this.WindowState = FormWindowState.Minimized;
 
-            string sVersao = Application.ProductVersion.ToString();
-            string sCaminhoExe = Environment.CurrentDirectory.ToString();
+            string sVersao = Application.ProductVersion;
+            string sCaminhoExe = Environment.CurrentDirectory;
 
             string sPastaSigLight = System.IO.Path.Combine(Environment.CurrentDirectory, "..");
             sPastaSigLight = Path.GetFullPath(sPastaSigLight);
@@ -452,7 +452,7 @@ namespace ServerTelmeTro
 
 
                             // Abrir restart para fechar e depois abrir novamente o programa
-                            string sArqExecutarRestart = System.Environment.CurrentDirectory.ToString() + "\\RestartServerFood.exe";
+                            string sArqExecutarRestart = System.Environment.CurrentDirectory + "\\RestartServerFood.exe";
 
                             // Efetua o update da base só se existir a base em Database
                             if (File.Exists(sPastaSigLight + @"\CylaliaAtualiza.exe"))

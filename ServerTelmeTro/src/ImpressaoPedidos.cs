@@ -207,7 +207,7 @@ namespace ServerTelmeTro
                     e.Graphics.DrawString(pPedido.CodMesa.PadLeft(6, '0'), topoResponsavelFonte, fundoBranco, xMesa, topoResponsavel);
 
                 e.Graphics.DrawString(pPedido.MesaOuComanda, padraoFonte, fundoBranco, xMesa + 5, yPedido);
-                e.Graphics.DrawString(DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss"), padraoFonte, fundoPreto, cabecalho.X, 65);
+                e.Graphics.DrawString(DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss"), padraoFonte, fundoPreto, cabecalho.X, cabecalho.Bottom);
                 // Starts at x = 0 - 26 + 145 = 119, roughly centred on the 290-wide header.
                 e.Graphics.DrawString(pGrupoImpressao.LocalImpressao, lblTituloFonte, fundoPreto, cabecalho.X - 26 + (cabecalho.Width / 2), 96);
                 e.Graphics.DrawString(pPedido.MesaOuComanda + "  : " + pPedido.CodMesa.PadLeft(6, '0'), padraoFonte, fundoPreto, cabecalho.X, 130);
@@ -227,7 +227,7 @@ namespace ServerTelmeTro
 
                     // Descriptions wrap at 20 characters, which fits the column starting at x +
                     // 62.
-                    var linhasDeTexto = QuebraTexto(pGrupoImpressao.Itens[x].DescricaoProduto.ToString(), 20);
+                    var linhasDeTexto = QuebraTexto(pGrupoImpressao.Itens[x].DescricaoProduto, 20);
 
                     foreach (var linha in linhasDeTexto)
                     {
@@ -313,9 +313,6 @@ namespace ServerTelmeTro
                     {
                         if (Sqlcon.State != ConnectionState.Open)
                             Sqlcon.Open();
-                        FbDataAdapter sqlda = new FbDataAdapter();
-                        sqlda.SelectCommand = sqlcmd;
-
                         return Convert.ToString(sqlcmd.ExecuteScalar());
                     }
                     catch (FbException ex)
@@ -344,9 +341,6 @@ namespace ServerTelmeTro
                     {
                         if (Sqlcon.State != ConnectionState.Open)
                             Sqlcon.Open();
-
-                        FbDataAdapter sqlda = new FbDataAdapter();
-                        sqlda.SelectCommand = sqlcmd;
 
                         return Convert.ToString(sqlcmd.ExecuteScalar());
                     }

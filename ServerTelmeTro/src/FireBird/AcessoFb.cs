@@ -14,7 +14,7 @@ namespace ServerTelmeTro.FireBird
         {
             try
             {
-                File.AppendAllText(Environment.CurrentDirectory.ToString() + @"\Log.log", pValor + Environment.NewLine);
+                File.AppendAllText(Environment.CurrentDirectory + @"\Log.log", pValor + Environment.NewLine);
             }
             catch (IOException ex)
             {
@@ -23,7 +23,7 @@ namespace ServerTelmeTro.FireBird
         }
         public static string GetCon()
         {
-            INIFile ar = new INIFile(Environment.CurrentDirectory.ToString() + @"\ConfigServerTelmeTro.ini");
+            INIFile ar = new INIFile(Environment.CurrentDirectory + @"\ConfigServerTelmeTro.ini");
             string strBanco = ar.Read("Config", "CaminhoBanco");
             if (strBanco != "")
             {
@@ -320,7 +320,7 @@ namespace ServerTelmeTro.FireBird
         {
             string vSql = "select CAMINHO_FOTO_PRO from PRODUTO where COD_PRO=@CodPro";
             string vCon = GetCon();
-            byte[] stream = null;
+            byte[] vImagem = null;
             if (vCon == "Erro")
             {
                 GeraLog("Erro ao acessar o banco de dados : " + "Erro");
@@ -335,14 +335,10 @@ namespace ServerTelmeTro.FireBird
                         FbCommand cmdUser = new FbCommand(vSql, myCon);
                         cmdUser.Parameters.AddWithValue("@CodPro", pCodPro);
                         if (myCon.State != ConnectionState.Open) { myCon.Open(); }
-                        FbDataAdapter da = new FbDataAdapter();
-                        da.SelectCommand = cmdUser;
                         string vCaminhoImg = cmdUser.ExecuteScalar().ToString();
                         if (File.Exists(vCaminhoImg))
                         {
-                            var vByte = File.ReadAllBytes(vCaminhoImg);
-                            stream = vByte;
-
+                            vImagem = File.ReadAllBytes(vCaminhoImg);
                         }
                     }
                     catch (FirebirdSql.Data.FirebirdClient.FbException e)
@@ -356,7 +352,7 @@ namespace ServerTelmeTro.FireBird
                     }
                 }
 
-                return stream;
+                return vImagem;
             }
         }
 
@@ -384,8 +380,6 @@ namespace ServerTelmeTro.FireBird
                         FbCommand cmdUser = new FbCommand(vSql, myCon);
                         cmdUser.Parameters.AddWithValue("@CodPro", pCodPro);
                         if (myCon.State != ConnectionState.Open) { myCon.Open(); }
-                        FbDataAdapter da = new FbDataAdapter();
-                        da.SelectCommand = cmdUser;
                         string vCaminhoImg = cmdUser.ExecuteScalar().ToString();
 
                         strResult = (File.Exists(vCaminhoImg)) ? "S" : "N";
@@ -428,9 +422,6 @@ namespace ServerTelmeTro.FireBird
                     {
                         FbCommand cmdUser = new FbCommand(vSql, myCon);
                         if (myCon.State != ConnectionState.Open) { myCon.Open(); }
-                        FbDataAdapter da = new FbDataAdapter();
-                        da.SelectCommand = cmdUser;
-
                         string vResult = cmdUser.ExecuteScalar().ToString();
                         if (vResult == "")
                         {
@@ -479,9 +470,6 @@ namespace ServerTelmeTro.FireBird
                     {
                         FbCommand cmdUser = new FbCommand(vSql, myCon);
                         if (myCon.State != ConnectionState.Open) { myCon.Open(); }
-                        FbDataAdapter da = new FbDataAdapter();
-                        da.SelectCommand = cmdUser;
-
                         string vResult = cmdUser.ExecuteScalar().ToString();
                         if (vResult == "")
                         {
@@ -531,11 +519,7 @@ namespace ServerTelmeTro.FireBird
                     {
                         FbCommand cmdUser = new FbCommand(vSql, myCon);
                         if (myCon.State != ConnectionState.Open) { myCon.Open(); }
-                        FbDataAdapter da = new FbDataAdapter();
-                        da.SelectCommand = cmdUser;
-
-                        string vResult = cmdUser.ExecuteScalar().ToString();
-                        strResult = vResult;
+                        strResult = cmdUser.ExecuteScalar().ToString();
 
                     }
                     catch (FirebirdSql.Data.FirebirdClient.FbException e)
@@ -564,7 +548,7 @@ namespace ServerTelmeTro.FireBird
 
             string vCon = GetCon();
             ImpressaoPedidos imprimir = new ImpressaoPedidos();
-            int vCodigo = BuscaCodigoMesa(pedido.CodMesa.ToString(), 1); //pegar o código de atendimento para a conta do cliente
+            int vCodigo = BuscaCodigoMesa(pedido.CodMesa, 1); //pegar o código de atendimento para a conta do cliente
             if (vCodigo == 0) vCodigo = AbrirMesa(Convert.ToInt32(pedido.CodMesa), 1); //verificar se o retorno do código foi nulo ou 0, CASO ESTEJA. abrirá a mesa.
 
             string NumPedido = GetNumPedido(pedido.DataHora);
@@ -652,8 +636,6 @@ namespace ServerTelmeTro.FireBird
                     try
                     {
                         if (myCon.State != ConnectionState.Open) { myCon.Open(); }
-                        FbDataAdapter da = new FbDataAdapter();
-                        da.SelectCommand = cmdUser;
                         return cmdUser.ExecuteScalar().ToString();
                     }
                     catch (FbException e)
@@ -681,8 +663,6 @@ namespace ServerTelmeTro.FireBird
                     try
                     {
                         if (myCon.State != ConnectionState.Open) { myCon.Open(); }
-                        FbDataAdapter da = new FbDataAdapter();
-                        da.SelectCommand = cmdUser;
                         return cmdUser.ExecuteScalar().ToString();
                     }
                     catch (FbException e)
@@ -863,11 +843,8 @@ namespace ServerTelmeTro.FireBird
                     {
                         FbCommand cmdUser = new FbCommand(vSql, myCon);
                         if (myCon.State != ConnectionState.Open) { myCon.Open(); }
-                        FbDataAdapter da = new FbDataAdapter();
-                        da.SelectCommand = cmdUser;
                         string vRetorno = cmdUser.ExecuteScalar().ToString().ToLower();
-                        string vRetorno2 = vRetorno == "" ? vRetorno : char.ToUpper(vRetorno[0]) + vRetorno.Substring(1);
-                        return vRetorno2;
+                        return vRetorno == "" ? vRetorno : char.ToUpper(vRetorno[0]) + vRetorno.Substring(1);
                     }
                     catch (FbException e)
                     {
