@@ -1,6 +1,6 @@
 namespace ServerTelmeTro.Properties {
     /// <summary>
-    ///   Uma classe de recurso de tipo www fortemente tipado para pesquisar cadeias de caracteres localizadas etc.
+    ///   Uma classe de recurso de tipo fortemente tipado para pesquisar cadeias de caracteres localizadas etc.
     /// </summary>
     // Essa classe foi gerada automaticamente pela classe StronglyTypedResourceBuilder
     // através de uma ferramenta como ResGen ou Visual Studio.
